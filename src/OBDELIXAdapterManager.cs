@@ -581,6 +581,17 @@ namespace ObroVik.ToolbarControls
             }
             return true;
         }
+        /// <summary>
+        /// Searches the thread's windows and their children for the toolbar window of that name.
+        /// </summary>
+        internal IntPtr FindCommandBarWindow(String commandBarName)
+        {
+            this.hwndCommandBar = IntPtr.Zero;
+            this._commandBarName = commandBarName;
+            Win32API.EnumThreadWindows(Win32API.GetCurrentThreadId(),
+                                       new Win32API.EnumThreadWindowsDelegate(EnumThreadWindowsCallback), 0);
+            return this.hwndCommandBar;
+        }
         internal void AddPPTControls()
         {
             for (int i = 0; i < this.pptControls.Count; i++)
