@@ -18,7 +18,7 @@ namespace ObroVik.ToolbarControls
     {
         private static CultureInfo OBDELIXCultureInfo = System.Globalization.CultureInfo.InvariantCulture;
         private object dteObj = null;
-        internal ControlAdapterDesigner() { }
+        public ControlAdapterDesigner() { }
 
         public override void Initialize(System.ComponentModel.IComponent component)
         {

@@ -259,9 +259,10 @@ namespace ObroVik.ToolbarControls
 			}
 		    finally
 			{
-				// The finally always leaves the timer disabled after a tick, so each enable
-				// produces at most one run.
-				timer.Enabled = false;
+				// The search goes on every tick until the toolbar window is found; a
+				// repositioning tick runs once.
+				if(commandBarHWND != System.IntPtr.Zero)
+					timer.Enabled = false;
 			}		
 		}
 		internal void Show()

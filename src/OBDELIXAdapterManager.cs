@@ -244,6 +244,8 @@ namespace ObroVik.ToolbarControls
                 {
                     return null;
                 }
+                if (adapter.controlNeeded != null)
+                    adapter.controlNeeded(adapter, EventArgs.Empty);
                 msoControl = this.CreateMSOControl(control);
                 if (msoControl != null)
                 {

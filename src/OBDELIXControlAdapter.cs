@@ -21,6 +21,7 @@ namespace ObroVik.ToolbarControls
 	/// Represents an ActiveX control wrapper.
 	/// </summary>
 	[ToolboxItem(false), ComVisible(false)]
+	[Designer(typeof(ControlAdapterDesigner))]
 	public class OBDELIXControlAdapter : System.ComponentModel.Component
 	{
 		/// <summary>
