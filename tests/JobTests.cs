@@ -137,7 +137,7 @@ public class JobTests
 		using (var host = new Host("Microsoft PowerPoint", "11.0", "PP11FrameClass"))
 		{
 			var bar = host.Bar("Standard", true, IntPtr.Zero);
-			host.Create<OBDELIXPowerPointControlAdapter>(bar, "combo", new ComboBox());
+			var adapter = host.Create<OBDELIXPowerPointControlAdapter>(bar, "combo", new ComboBox());
 			host.App.CommandBars.FireOnUpdate();
 			Assert.Empty(OBDELIXAdapterManager.Manager);
 			Assert.Single(OBDELIXAdapterManager.Manager.pptControls);
@@ -148,6 +148,9 @@ public class JobTests
 			Assert.Equal(0, host.App.CommandBars.SinkCount);
 			Assert.Equal(bar.Window, OBDELIXAdapterManager.Manager[0].CommandBarHWND);
 			Assert.Single(OBDELIXAdapterManager.Manager[0]);
+			// A button added later resizes the visible toolbar, which shows the control.
+			bar.Controls.Add(MsoControlType.msoControlButton, Type.Missing, Type.Missing, Type.Missing, true);
+			Assert.Equal(bar.Window, Native.GetParent(Host.Item(adapter).Container.Handle));
 		}
 	}
 

@@ -62,7 +62,15 @@ static HWND nextHandle = FIRST_HANDLE, active, focus, locked;
 
 uint32_t GetCurrentThreadId(void) { return (uint32_t)syscall(SYS_gettid); }
 
-LRESULT DefWindowProc(HWND hwnd, uint32_t msg, intptr_t wParam, intptr_t lParam) { return 0; }
+HWND SetFocus(HWND hwnd);
+
+/* A window that is activated takes the focus, unless its proc handles WM_ACTIVATE itself. */
+LRESULT DefWindowProc(HWND hwnd, uint32_t msg, intptr_t wParam, intptr_t lParam)
+{
+	if (msg == WM_ACTIVATE && (wParam & 0xFFFF) != 0)
+		SetFocus(hwnd);
+	return 0;
+}
 
 static Window *Find(HWND hwnd)
 {
