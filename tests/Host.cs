@@ -49,9 +49,9 @@ internal sealed class Host : IDisposable
 	}
 
 	/// <summary>A runtime adapter for a new advanced control of the bar, with CreateInstance called.</summary>
-	internal T Create<T>(CommandBar bar, string tag, Control control, OBDELIXCommandBar wrapper = null) where T : OBDELIXControlAdapter
+	internal T Create<T>(CommandBar bar, string tag, Control control) where T : OBDELIXControlAdapter
 	{
-		var adapter = Adapter<T>(new AdvancedControl(Module, wrapper ?? new OBDELIXCommandBar(bar), tag, control));
+		var adapter = Adapter<T>(new AdvancedControl(Module, new OBDELIXCommandBar(bar), tag, control));
 		Call(adapter, "CreateInstance");
 		return adapter;
 	}

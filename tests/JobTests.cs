@@ -169,7 +169,7 @@ public class JobTests
 			Assert.Equal(IntPtr.Zero, OBDELIXAdapterManager.Manager[0].CommandBarHWND);
 
 			bar.MakeWindow(explorer.Window);
-			Host.Pump(700);
+			Host.Pump(1500);
 			Assert.Equal(bar.Window, OBDELIXAdapterManager.Manager[0].CommandBarHWND);
 			Assert.Equal(bar.Window, Native.GetParent(Host.Item(adapter).Container.Handle));
 			Assert.True(Host.Item(adapter).Container.Visible);

@@ -15,7 +15,6 @@ namespace ObroVik.ToolbarControls.Stubs
 	{
 		public const uint WS_CHILD = 0x40000000;
 		public const uint WS_VISIBLE = 0x10000000;
-		public const uint WM_ACTIVATE = 0x0006;
 		private const string Library = "win32stub";
 
 		[StructLayout(LayoutKind.Sequential)]
