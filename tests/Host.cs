@@ -48,6 +48,12 @@ internal sealed class Host : IDisposable
 		return adapter;
 	}
 
+	/// <summary>A runtime adapter for a new advanced control "combo", holding a ComboBox, on the wrapped bar.</summary>
+	internal T Adapter<T>(OBDELIXCommandBar wrapper) where T : OBDELIXControlAdapter
+	{
+		return Adapter<T>(new AdvancedControl(Module, wrapper, "combo", new ComboBox()));
+	}
+
 	/// <summary>A runtime adapter for a new advanced control of the bar, with CreateInstance called.</summary>
 	internal T Create<T>(CommandBar bar, string tag, Control control) where T : OBDELIXControlAdapter
 	{

@@ -36,7 +36,7 @@ public class JobTests
 			new OBDELIXWordControlAdapter(host.Module.GetContainer()).ControlNeeded += word;
 			new OBDELIXExcelControlAdapter(host.Module.GetContainer()).ControlNeeded += excel;
 			var bar = host.Bar("Standard", false, host.App.Window);
-			var adapter = host.Adapter<OBDELIXExcelControlAdapter>(new AdvancedControl(host.Module, new OBDELIXCommandBar(bar), "combo", new ComboBox()));
+			var adapter = host.Adapter<OBDELIXExcelControlAdapter>(new OBDELIXCommandBar(bar));
 
 			Assert.Same(excel, adapter.controlNeeded);
 			Assert.Equal(OBDELIXOfficeHostApp.ohaExcel, OBDELIXAdapterManager.Manager.HostApp);
@@ -92,8 +92,7 @@ public class JobTests
 			var explorer = host.Window();
 			var bar = host.Bar("Standard", false, explorer.Window);
 			IntPtr proc = Win32API.GetWindowLong(explorer.Window, Win32API.GWL_WNDPROC);
-			var owner = new AdvancedControl(host.Module, new OBDELIXOlExplorerCommandBar(bar), "combo", new ComboBox());
-			var adapter = host.Adapter<OBDELIXOutlookControlAdapter>(owner);
+			var adapter = host.Adapter<OBDELIXOutlookControlAdapter>(new OBDELIXOlExplorerCommandBar(bar));
 			Host.Call(adapter, "ExplorerActivate", explorer);
 			Host.Call(adapter, "CreateInstance");
 			bar.Visible = true;
@@ -114,8 +113,7 @@ public class JobTests
 		{
 			var inspector = host.Window();
 			var bar = host.Bar("Standard", false, inspector.Window);
-			var owner = new AdvancedControl(host.Module, new OBDELIXOlInspectorCommandBar(bar), "combo", new ComboBox());
-			var adapter = host.Adapter<OBDELIXOutlookControlAdapter>(owner);
+			var adapter = host.Adapter<OBDELIXOutlookControlAdapter>(new OBDELIXOlInspectorCommandBar(bar));
 			Host.Call(adapter, "NewInspector", inspector);
 			Host.Call(adapter, "CreateInstance");
 			bar.Visible = true;
@@ -161,8 +159,7 @@ public class JobTests
 		{
 			var explorer = host.Window();
 			var bar = host.Bar("Standard", true, IntPtr.Zero);
-			var owner = new AdvancedControl(host.Module, new OBDELIXOlExplorerCommandBar(bar), "combo", new ComboBox());
-			var adapter = host.Adapter<OBDELIXOutlookControlAdapter>(owner);
+			var adapter = host.Adapter<OBDELIXOutlookControlAdapter>(new OBDELIXOlExplorerCommandBar(bar));
 			Host.Call(adapter, "ExplorerActivate", explorer);
 			Host.Call(adapter, "CreateInstance");
 			Host.Pump(700);

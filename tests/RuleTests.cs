@@ -31,7 +31,7 @@ public class RuleTests
 		using (var host = new Host("Microsoft Excel", "12.0"))
 		{
 			var bar = host.Bar("Standard", false, host.App.Window);
-			var adapter = host.Adapter<OBDELIXExcelControlAdapter>(new AdvancedControl(host.Module, new OBDELIXCommandBar(bar), "combo", new ComboBox()));
+			var adapter = host.Adapter<OBDELIXExcelControlAdapter>(new OBDELIXCommandBar(bar));
 
 			Assert.Null(Host.Call(adapter, "CreateInstance"));
 			Assert.Null(bar.FindControl(Type.Missing, Type.Missing, "combo", Type.Missing, true));
@@ -142,7 +142,7 @@ public class RuleTests
 	{
 		using (var host = new Host("Microsoft Excel"))
 		{
-			host.Adapter<OBDELIXExcelControlAdapter>(new AdvancedControl(host.Module, new OBDELIXCommandBar(host.Bar("Standard", false, IntPtr.Zero)), "combo", new ComboBox()));
+			host.Adapter<OBDELIXExcelControlAdapter>(new OBDELIXCommandBar(host.Bar("Standard", false, IntPtr.Zero)));
 			IntPtr window = host.App.Window, proc = Win32API.GetWindowLong(window, Win32API.GWL_WNDPROC);
 			var bottom = new EXCommandBarHook(null, window);
 			var top = new EXCommandBarHook(null, window);
