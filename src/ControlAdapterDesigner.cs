@@ -114,14 +114,15 @@ namespace ObroVik.ToolbarControls
                 Win32API.CreateBindCtx(0, out bindCtx);
                 monikers[0].GetDisplayName(bindCtx, null, out strMK);
 
-                // The object is fetched for every entry before the checks, so if no entry matches,
-                // dteObj is left holding the last object enumerated rather than null.
-                rot.GetObject(monikers[0], out dteObj);
+                // The object is fetched for every entry before the checks; dteObj is set only by a
+                // match, so it stays null when no entry matches.
+                object entryObj;
+                rot.GetObject(monikers[0], out entryObj);
 
                 // A DTE entry in the running object table is matched to this process by its
                 // display name ending with the current process id, so another running IDE instance
                 // is not picked.
-                if (strMK.StartsWith("!VisualStudio.DTE.") && strMK.EndsWith(ProcessId))
+                if (strMK.StartsWith("!VisualStudio.DTE.") && strMK.EndsWith(":" + ProcessId))
                 {
                     rot.GetObject(monikers[0], out dteObj);
                     break;
@@ -131,8 +132,8 @@ namespace ObroVik.ToolbarControls
                 // DTE, accepted only if its main window handle matches this process's main window.
                 if (Path.HasExtension(strMK) && CompareOBDELIXStrings(Path.GetExtension(strMK), ".sln"))
                 {
-                    object temp = dteObj.GetType().InvokeMember("Parent",
-                        System.Reflection.BindingFlags.GetProperty, null, dteObj, null);
+                    object temp = entryObj.GetType().InvokeMember("Parent",
+                        System.Reflection.BindingFlags.GetProperty, null, entryObj, null);
                     object mw = temp.GetType().InvokeMember("MainWindow",
                         System.Reflection.BindingFlags.GetProperty, null, temp, null);
                     int MainWindowHandle = Convert.ToInt32(mw.GetType().InvokeMember("HWnd",

@@ -279,7 +279,18 @@ namespace ObroVik.ToolbarControls
                             }
                         }
                         if (explorers != null)
-                            allowCreation = true;
+                        {
+                            try
+                            {
+                                if (Convert.ToInt32(explorers.GetType().InvokeMember(
+                                    "Count", BindingFlags.GetProperty, null, explorers, new Object[] { })) > 0)
+                                    allowCreation = true;
+                            }
+                            finally
+                            {
+                                Marshal.ReleaseComObject(explorers);
+                            }
+                        }
                     }
                     this.CreateNETControl(control, msoControl);
                 }

@@ -78,7 +78,7 @@ namespace ObroVik.ToolbarControls
                 // then returned directly.
                 if (name.StartsWith("!VisualStudio.DTE") || name.StartsWith("!WDExpress.DTE"))
                 {
-                    if (name.EndsWith(processId))
+                    if (name.EndsWith(":" + processId))
                     {
                         prot.GetObject(monikers[0], out DTE);
                         return DTE;
