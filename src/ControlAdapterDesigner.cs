@@ -176,9 +176,8 @@ namespace ObroVik.ToolbarControls
                 }
                 if (prj != null)
                 {
-                    object ret = prj.GetType().InvokeMember("Object",
+                    return prj.GetType().InvokeMember("Object",
                         System.Reflection.BindingFlags.GetProperty, null, prj, null);
-                    return ret;
                 }
                 return null;
             }

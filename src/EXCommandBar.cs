@@ -286,7 +286,7 @@ namespace ObroVik.ToolbarControls
 						if (((owner != null) && (owner.HostApp == OBDELIXOfficeHostApp.ohaWord)))
 						{
 							item.Container.IsChild = true;
-                            Win32API.ShowWindow(item.Container.Handle, (int)4);
+                            Win32API.ShowWindow(item.Container.Handle, 4);
 							// A position is computed only for items that have no recorded offset
 							// yet; SizeChanged clears offsets to force this.
 							if(item.OffsetOfCommandBar.IsEmpty)
@@ -326,7 +326,7 @@ namespace ObroVik.ToolbarControls
 					if(owner != null && owner.HostApp == OBDELIXOfficeHostApp.ohaWord)
 					{
 						item.Container.IsChild = true;
-                        Win32API.ShowWindow(item.Container.Handle, (int)0);
+                        Win32API.ShowWindow(item.Container.Handle, 0);
                         // Reparenting to a zero handle detaches the container from the toolbar
                         // window, in both the Word and the non-Word branch.
                         Win32API.SetParent(item.Container.Handle, System.IntPtr.Zero);
