@@ -85,15 +85,9 @@ namespace ObroVik.ToolbarControls
             if (adapter.Owner != null)
             {
                 EXControlItem ci = null;
-                foreach (EXCommandBarItem ceci in adapter.Manager)
+                foreach (EXCommandBarItem item in adapter.Manager)
                 {
-                    ci = null;
-                    foreach (Object o in ceci)
-                    {
-                        if ((ci = ceci.IndexOf(adapter.Owner)) != null)
-                            break;
-                        o.ToString();
-                    }
+                    ci = item.IndexOf(adapter.Owner);
                     if (ci != null)
                         ci.Dispose();
                 }
