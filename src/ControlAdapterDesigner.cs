@@ -132,15 +132,15 @@ namespace ObroVik.ToolbarControls
                 // DTE, accepted only if its main window handle matches this process's main window.
                 if (Path.HasExtension(strMK) && CompareOBDELIXStrings(Path.GetExtension(strMK), ".sln"))
                 {
-                    object temp = entryObj.GetType().InvokeMember("Parent",
+                    object dte = entryObj.GetType().InvokeMember("Parent",
                         System.Reflection.BindingFlags.GetProperty, null, entryObj, null);
-                    object mw = temp.GetType().InvokeMember("MainWindow",
-                        System.Reflection.BindingFlags.GetProperty, null, temp, null);
-                    int MainWindowHandle = Convert.ToInt32(mw.GetType().InvokeMember("HWnd",
-                        System.Reflection.BindingFlags.GetProperty, null, mw, null));
+                    object mainWindow = dte.GetType().InvokeMember("MainWindow",
+                        System.Reflection.BindingFlags.GetProperty, null, dte, null);
+                    int MainWindowHandle = Convert.ToInt32(mainWindow.GetType().InvokeMember("HWnd",
+                        System.Reflection.BindingFlags.GetProperty, null, mainWindow, null));
                     if (CurrentSolutionMainWindowHandle == MainWindowHandle)
                     {
-                        dteObj = temp;
+                        dteObj = dte;
                         break;
                     }
                 }
@@ -153,26 +153,26 @@ namespace ObroVik.ToolbarControls
         /// </summary>
         private object GetCurrentProject()
         {
-            object pi = null;
-            object obj = null;
+            object projectItem = null;
+            object document = null;
             object prj = null;
 
             try
             {
                 if (this.dteObj != null)
                 {
-                    obj = this.dteObj.GetType().InvokeMember("ActiveDocument",
+                    document = this.dteObj.GetType().InvokeMember("ActiveDocument",
                         System.Reflection.BindingFlags.GetProperty, null, this.dteObj, null);
                 }
-                if (obj != null)
+                if (document != null)
                 {
-                    pi = obj.GetType().InvokeMember("ProjectItem",
-                        System.Reflection.BindingFlags.GetProperty, null, obj, null);
+                    projectItem = document.GetType().InvokeMember("ProjectItem",
+                        System.Reflection.BindingFlags.GetProperty, null, document, null);
                 }
-                if (pi != null)
+                if (projectItem != null)
                 {
-                    prj = pi.GetType().InvokeMember("ContainingProject",
-                        System.Reflection.BindingFlags.GetProperty, null, pi, null);
+                    prj = projectItem.GetType().InvokeMember("ContainingProject",
+                        System.Reflection.BindingFlags.GetProperty, null, projectItem, null);
                 }
                 if (prj != null)
                 {

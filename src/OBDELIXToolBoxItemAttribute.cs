@@ -27,8 +27,8 @@ namespace ObroVik.ToolbarControls
         /// The icon name is chosen during the base constructor call, so the version probe runs each
         /// time the attribute is constructed.
         /// </summary>
-        public OBDELIXToolBoxItemAttribute(Type T, string iconName, string iconName11)
-            : base(T, SelectIconName(iconName, iconName11))
+        public OBDELIXToolBoxItemAttribute(Type type, string iconName, string iconName11)
+            : base(type, SelectIconName(iconName, iconName11))
         {
         }
         [System.Runtime.InteropServices.DllImport("ole32.dll")]
@@ -39,7 +39,7 @@ namespace ObroVik.ToolbarControls
         {
             object DTE;
 
-            IntPtr ptr = IntPtr.Zero;
+            IntPtr fetched = IntPtr.Zero;
 
             System.Runtime.InteropServices.ComTypes.IRunningObjectTable prot;
             System.Runtime.InteropServices.ComTypes.IEnumMoniker em;
@@ -54,7 +54,7 @@ namespace ObroVik.ToolbarControls
 
             System.Runtime.InteropServices.ComTypes.IMoniker[] monikers = new System.Runtime.InteropServices.ComTypes.IMoniker[1];
 
-            bool retVal = false;
+            bool noMainWindow = false;
             // The process id as a string is compared against the end of DTE moniker names below.
             processId = System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
             try
@@ -65,10 +65,10 @@ namespace ObroVik.ToolbarControls
             {
                 // If the main window cannot be found, this flag makes the first solution moniker
                 // match regardless of its window.
-                retVal = true;
+                noMainWindow = true;
             }
 
-            while (em.Next(1, monikers, ptr) == 0)
+            while (em.Next(1, monikers, fetched) == 0)
             {
                 CreateBindCtx(0, out bc);
 
@@ -92,20 +92,20 @@ namespace ObroVik.ToolbarControls
                     string.Compare(Path.GetExtension(name), ".sln", true, System.Globalization.CultureInfo.InvariantCulture) == 0)
                 {
                     prot.GetObject(monikers[0], out DTE);
-                    object mainSln = DTE.GetType().InvokeMember("Parent", System.Reflection.BindingFlags.GetProperty, null, DTE, null);
+                    object solutionDTE = DTE.GetType().InvokeMember("Parent", System.Reflection.BindingFlags.GetProperty, null, DTE, null);
                     
-                    object mainWindow = mainSln.GetType().InvokeMember("MainWindow", System.Reflection.BindingFlags.GetProperty, null, mainSln, null);
+                    object mainWindow = solutionDTE.GetType().InvokeMember("MainWindow", System.Reflection.BindingFlags.GetProperty, null, solutionDTE, null);
                     long dteWindowHandle = 0L;
-                    object tmp = mainWindow.GetType().InvokeMember("HWnd", System.Reflection.BindingFlags.GetProperty, null, mainWindow, null);
+                    object hwnd = mainWindow.GetType().InvokeMember("HWnd", System.Reflection.BindingFlags.GetProperty, null, mainWindow, null);
                     // HWnd may come back as an IntPtr or as a number, so both forms are converted
                     // to a 64-bit value before comparing.
-                    if (tmp is IntPtr)
-                        dteWindowHandle = ((IntPtr)tmp).ToInt64();
+                    if (hwnd is IntPtr)
+                        dteWindowHandle = ((IntPtr)hwnd).ToInt64();
                     else
-                        dteWindowHandle = Convert.ToInt64(tmp);
+                        dteWindowHandle = Convert.ToInt64(hwnd);
 
-                    if (windowHandle == dteWindowHandle || retVal)
-                        return mainSln;
+                    if (windowHandle == dteWindowHandle || noMainWindow)
+                        return solutionDTE;
                 }
             }
 
@@ -134,7 +134,7 @@ namespace ObroVik.ToolbarControls
 
         private static string SelectIconName(string iconName, string iconName11)
         {
-            string iconName1 = iconName;
+            string selectedIconName = iconName;
             try
             {
                 if (_DTE == null)
@@ -142,12 +142,12 @@ namespace ObroVik.ToolbarControls
                 // A version of 11 or higher selects the second icon name; any exception, including
                 // a non-numeric version string, keeps the first.
                 if (Convert.ToInt32(GetDTEVersion()) >= 11)
-                    iconName1 = iconName11;
+                    selectedIconName = iconName11;
             }
             catch
             {
             }
-            return iconName1;
+            return selectedIconName;
         }
 	}
 }
