@@ -743,14 +743,14 @@ namespace ObroVik.ToolbarControls
                 {
                     try
                     {
-                        Object oWins = application.GetType().InvokeMember("ActiveWindow", BindingFlags.GetProperty, null, application, new Object[] { });
-                        if (oWins != null)
+                        Object window = application.GetType().InvokeMember("ActiveWindow", BindingFlags.GetProperty, null, application, new Object[] { });
+                        if (window != null)
                         {
                             try
                             {
-                                if (oWins is IOleWindow)
+                                if (window is IOleWindow)
                                 {
-                                    IOleWindow win = (oWins as IOleWindow);
+                                    IOleWindow win = (window as IOleWindow);
                                     IntPtr hwnd;
                                     win.GetWindow(out hwnd);
                                     return hwnd;
@@ -758,7 +758,7 @@ namespace ObroVik.ToolbarControls
                             }
                             finally
                             {
-                                Marshal.ReleaseComObject(oWins);
+                                Marshal.ReleaseComObject(window);
                             }
                         }
                     }
