@@ -13,7 +13,7 @@ using ObroVik.ToolbarControls.Stubs;
 public class JobTests
 {
 	[Fact]
-	public void J1_DesignerRunsAndToolboxIconIsFound()
+	public void DesignerRunsAndToolboxIconIsFound()
 	{
 		using (var adapter = new OBDELIXExcelControlAdapter())
 		{
@@ -28,7 +28,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J2_RuntimeAdapterCopiesTheHandlerOfItsOwnTypeAndServesItsHost()
+	public void RuntimeAdapterCopiesTheHandlerOfItsOwnTypeAndServesItsHost()
 	{
 		using (var host = new Host("Microsoft Excel"))
 		{
@@ -44,7 +44,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J3_CreateInstanceAddsTheButtonAndHostsTheControlOverIt()
+	public void CreateInstanceAddsTheButtonAndHostsTheControlOverIt()
 	{
 		using (var host = new Host("Microsoft Excel"))
 		{
@@ -73,7 +73,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J4_GetActiveInstanceReturnsTheHostedControl()
+	public void GetActiveInstanceReturnsTheHostedControl()
 	{
 		using (var host = new Host("Microsoft Excel"))
 		{
@@ -85,7 +85,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J5_ExplorerToolbarGetsTheControlAndClosingTheExplorerRemovesIt()
+	public void ExplorerToolbarGetsTheControlAndClosingTheExplorerRemovesIt()
 	{
 		using (var host = new Host("Microsoft Outlook"))
 		{
@@ -107,7 +107,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J5_InspectorActivateShowsTheControlsOfAHiddenToolbarAgain()
+	public void InspectorActivateShowsTheControlsOfAHiddenToolbarAgain()
 	{
 		using (var host = new Host("Microsoft Outlook"))
 		{
@@ -130,7 +130,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J6_PowerPointControlWaitsForItsToolbarWindow()
+	public void PowerPointControlWaitsForItsToolbarWindow()
 	{
 		using (var host = new Host("Microsoft PowerPoint", "11.0", "PP11FrameClass"))
 		{
@@ -153,7 +153,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J7_ToolbarWindowMadeAfterTheFirstTickIsFoundAndShown()
+	public void ToolbarWindowMadeAfterTheFirstTickIsFoundAndShown()
 	{
 		using (var host = new Host("Microsoft Outlook"))
 		{
@@ -174,7 +174,7 @@ public class JobTests
 	}
 
 	[Fact]
-	public void J8_DisposingTheAdaptersDisposesTheirItemsAndTheLastTheManager()
+	public void DisposingTheAdaptersDisposesTheirItemsAndTheLastTheManager()
 	{
 		using (var host = new Host("Microsoft Excel"))
 		{
